@@ -75,7 +75,7 @@ public class Enemy : MonoBehaviour
         float critChanceAdd = playerScript.CritChance + attackScript.CritChance;
         int roll = Random.Range(0, 100);
         bool isCrit = false;
-        if (roll <= critChanceAdd)
+        if (roll < critChanceAdd)
         {
             damage = damage * attackScript.CritDamageMultiplier;
             isCrit = true;
