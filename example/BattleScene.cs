@@ -50,17 +50,17 @@ public class BattleScene
         var managerObject = Add("BattleManager", null);
         var battleUI = Add("BattleUI", null);
         var normalUI = Add("NormalUI", battleUI);
-        var attack = Skill("Attack", normalUI, 0, 1, 0, 2);
+        var attack = Skill("Attack", normalUI, 0, 1, 2);
         attack.isRegularAttack = true;
         attack.isAttackSkill = true;
         attack.Description = "A plain hit with the weapon.";
         Button("Skills", normalUI, () => Manager.OpenSkillMenu());
         Button("Defend", normalUI, () => Manager.PlayerDefend());
         var skillMenuUI = Add("SkillMenuUI", battleUI);
-        var fireball = Skill("Fireball", skillMenuUI, 6, 2, 0, 1.5f);
+        var fireball = Skill("Fireball", skillMenuUI, 6, 2, 1.5f);
         fireball.isAttackSkill = true;
         fireball.Description = "Hurls a ball of fire at one enemy.";
-        var heal = Skill("Heal", skillMenuUI, 4, 0, 0, 0);
+        var heal = Skill("Heal", skillMenuUI, 4, 0, 0);
         heal.isAllyTargetable = true;
         heal.isHeal = true;
         heal.HealPercent = 25;
@@ -116,7 +116,7 @@ public class BattleScene
         Add(name, parent).AddComponent<Button>().onClick.AddListener(onClick);
     }
 
-    SkillPrefab Skill(string name, GameObject parent, float manaCost, float damageMultiplier, float critChance, float critDamageMultiplier)
+    SkillPrefab Skill(string name, GameObject parent, float manaCost, float damageMultiplier, float critDamageMultiplier)
     {
         var button = Add(name, parent);
         button.AddComponent<Button>();
@@ -126,7 +126,6 @@ public class BattleScene
         skill.SkillName = name;
         skill.ManaCost = manaCost;
         skill.DamageMultiplier = damageMultiplier;
-        skill.CritChance = critChance;
         skill.CritDamageMultiplier = critDamageMultiplier;
         return skill;
     }
@@ -192,7 +191,7 @@ public class BattleScene
         }
     }
 
-    public GameObject EndScreen => new[] { Manager.GameOverUI, Manager.YouWinUI }.FirstOrDefault(o => o.activeSelf);
+    GameObject EndScreen => new[] { Manager.GameOverUI, Manager.YouWinUI }.FirstOrDefault(o => o.activeSelf);
 
     /// <summary>
     /// Runs frames until the battle waits for a click or an end screen is shown, printing each new
@@ -210,9 +209,10 @@ public class BattleScene
             .Concat(new[] { Goblin, Slime }.Select(e => string.Format("{0} HP {1}", e.name, Bar(e.HealthBar))));
         output.WriteLine(string.Join(" | ", bars));
         output.WriteLine("Buttons: " + string.Join(", ", objects.Where(o => o.activeInHierarchy && o.GetComponent<Button>() != null).Select(o => o.name)));
-        if (EndScreen != null)
+        var endScreen = EndScreen;
+        if (endScreen != null)
         {
-            output.WriteLine(EndScreen.name);
+            output.WriteLine(endScreen.name);
         }
     }
 
