@@ -141,6 +141,8 @@ public class BattleTests
         Play("Back");
         Assert.True(scene.Manager.NormalUI.activeSelf);
         Assert.Null(scene.Manager.currentSkill);
+        Play("Mage"); // a skill backed out of is not cast
+        Assert.Equal(5, scene.Knight.currentMana);
 
         Play("Attack");
         Assert.True(scene.Manager.AttackingUI.activeSelf);

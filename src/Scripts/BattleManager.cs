@@ -283,6 +283,7 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     public void BackToSkillMenu()
     {
+        currentState = "Normal";
         SkillAttackUI.SetActive(false);
         SkillMenuUI.SetActive(true);
     }
