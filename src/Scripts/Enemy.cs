@@ -30,14 +30,14 @@ public class Enemy : MonoBehaviour
     public void Move()
     {
         Defending = false;
-        int dideOrDont = Random.Range(1, 5);
-        if (dideOrDont >= 1 && dideOrDont <= 3)
+        int moveRoll = Random.Range(1, 5);
+        if (moveRoll >= 1 && moveRoll <= 3)
         {
             Attack();
         }
         else
         {
-            if (dideOrDont == 4)
+            if (moveRoll == 4)
             {
                 Defend();
             }
