@@ -230,12 +230,12 @@ public class BattleManager : MonoBehaviour
                 DeadQueue.Add(enemy);
             }
         }
-        foreach (var deadEnemyr in DeadQueue)
+        foreach (var deadEnemy in DeadQueue)
         {
-            DeadEnemies.Add(deadEnemyr);
-            BattleQueue.Remove(deadEnemyr);
-            EnemySide.Remove(deadEnemyr);
-            battleText.text = deadEnemyr.name + " is dead";
+            DeadEnemies.Add(deadEnemy);
+            BattleQueue.Remove(deadEnemy);
+            EnemySide.Remove(deadEnemy);
+            battleText.text = deadEnemy.name + " is dead";
             yield return new WaitForSeconds(1);
             if (EnemySide.Count <= 0)
             {
