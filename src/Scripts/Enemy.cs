@@ -11,7 +11,6 @@ public class Enemy : MonoBehaviour
     public float Damage;
     public BattleManager BattleManagerScript;
     public bool Defending;
-    private string currentState;
     //UI
     public Slider HealthBar;
 
@@ -59,8 +58,7 @@ public class Enemy : MonoBehaviour
     }
     public void checkState()
     {
-        currentState = BattleManagerScript.currentState;
-        if (currentState == "Attack")
+        if (BattleManagerScript.currentState == "Attack")
         {
             takeDamage(BattleManagerScript.currentTurnPlayerScript, BattleManagerScript.currentSkill);
         }
